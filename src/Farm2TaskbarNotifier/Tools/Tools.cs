@@ -22,32 +22,32 @@ namespace Farm2TaskbarNotifier.Tools
 
         public static void LogMessage(string message)
         {
-            
+            Console.WriteLine(message);
         }
 
         public static void LogMessage(Exception e)
         {
-            
+            Console.WriteLine(e.ToString());
         }
 
         public static void LogMessage(int value)
         {
-            
+            Console.WriteLine(value);
         }
 
         public static void ShowError(string errMessage)
         {
-            
+            Console.Error.WriteLine(errMessage);
         }
 
         public static void LogException(string exceptionMessage)
         {
-            
+            Console.WriteLine(exceptionMessage);
         }
 
         public static void LogException(Exception e)
         {
-            
+            Console.WriteLine(e.ToString());
         }
 
         public static string GetLoggedOnUser()
@@ -121,7 +121,7 @@ namespace Farm2TaskbarNotifier.Tools
             return ((int)(DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1))).TotalSeconds);
         }
 
-        public static void ThrowStats(string action, string kingdom, string phylum, string zclass, string family, int value)
+        public static void ThrowStats(string action, string kingdom, string phylum, string zclass = null, string family = null, int value = 0)
         {
             //Required parameter cannot be null
             if (action == null || action.Length == 0)
