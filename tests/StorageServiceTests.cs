@@ -41,7 +41,6 @@ namespace Farm2TaskbarNotifier.Tests
         public void AppendedMessagesAreSeparated()
         {
             string path = Path.Combine(folder, "farm2PollLogs.txt");
-            Directory.CreateDirectory(folder);
             StorageService.AppendStringToFile("first", path);
             StorageService.AppendStringToFile("second", path);
 
