@@ -103,11 +103,15 @@ namespace Farm2TaskBarNotifierDomain
         }
 
 		/// <summary>
-		/// A new timer is made on every call and the old one is not stopped, so its Tick can still
+		/// A new timer is made on every call; the old one is stopped first, so its Tick cannot
 		/// hide a later popup early.
 		/// </summary>
 		public void DispatcherNotifShownTimer(double intervalTime)
 		{
+			if (notifShowTimer != null)
+			{
+				notifShowTimer.Stop ();
+			}
 			notifShowTimer = new DispatcherTimer ();
 			notifShowTimer.Interval = TimeSpan.FromSeconds(intervalTime);
 			notifShowTimer.Tick += stopNotificationTray;
@@ -154,7 +158,7 @@ namespace Farm2TaskBarNotifierDomain
 
         protected override void OnUIClicked(object sender, EventArgs e)
         {
-			// Any failure while building or opening the link is swallowed, and the popup then
+			// Any failure while building or opening the link is logged, and the popup then
 			// stays visible.
 			try 
 			{
@@ -201,9 +205,9 @@ namespace Farm2TaskBarNotifierDomain
 					this.ForceHidden ();
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				// do nothing
+				Tools.LogException(ex);
 			}
         }
 

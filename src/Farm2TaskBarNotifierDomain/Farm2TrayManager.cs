@@ -144,17 +144,14 @@ namespace Farm2TaskBarNotifierDomain
                 taskbarNotifier.SetTitle((String)responseObj["Title"]);
                 taskbarNotifier.SetSubtitleMessage((String)responseObj["Subtitle"]);
                 
-                // These flags are only ever set, never reset, so once a campaign turns on ZDC or
-                // persistence, later campaigns in the same session inherit it.
+                // The ZDC flag is only ever set, never reset, so once a campaign turns it on, later
+                // campaigns in the same session inherit it; persistence follows each campaign.
                 if (responseObj["IsZdcPlayer"]!= null && (Boolean)responseObj["IsZdcPlayer"])
                 {
                     IS_LAST_PLAYED_ZDC = true;
                 }
 
-                if (responseObj["Persist"] != null && (Boolean)responseObj["Persist"])
-                {
-                    PERSISTANCE_STATUS = true;
-                }
+                PERSISTANCE_STATUS = responseObj["Persist"] != null && (Boolean)responseObj["Persist"];
 
                 if (responseObj["RateLimitEosVariant"] != null)
                 {
@@ -183,9 +180,8 @@ namespace Farm2TaskBarNotifierDomain
                     taskbarNotifier.DispatcherNotifShownTimer(intervalTime);
                 }
 
-                // A missing IconOverride or IconURL throws here after the popup text and timer are
-                // already set.
-                if ((Boolean)responseObj["IconOverride"] && ((String)responseObj["IconURL"]).Length > 0)
+                // A missing IconOverride or IconURL keeps the default icon.
+                if (responseObj["IconOverride"] != null && (Boolean)responseObj["IconOverride"] && ((String)responseObj["IconURL"] ?? "").Length > 0)
 				{
 					IconName = GetFilename(sERVER_CDN_URL + "/" + (String)responseObj["IconURL"]);
                     String elapsedTime = Tools.SecondsSinceEpoch().ToString();
@@ -432,8 +428,9 @@ namespace Farm2TaskBarNotifierDomain
                     Tools.LogMessage ("NOTIF_STORAGE_OBJ seems to be corrupt and locked. Unable to delete and recreate. Wait for program restart.");
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Tools.LogMessage(e);
             }
         }
 

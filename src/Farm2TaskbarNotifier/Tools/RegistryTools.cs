@@ -21,7 +21,7 @@ namespace Farm2TaskbarNotifier.Tools
         {
             if (!IsNotifRegistrySet())
             {
-                RegistryKey key = Registry.CurrentUser.CreateSubKey(PATH_REGISTRY_NOTIFICATION);
+                Registry.CurrentUser.CreateSubKey(PATH_REGISTRY_NOTIFICATION).Close();
                 Tools.ThrowStats(StatsConstants.STAT_ACTION_DEFAULT, "notif_registered", null, null, null, 0);
             }
         }

@@ -60,6 +60,7 @@ namespace Farm2TaskbarNotifier.Tools
             if(HKLM != null)
             {
                 user = (string)HKLM.GetValue("LastLoggedOnUser");
+                HKLM.Close();
                 if (user != null && user.Length > 0)
                 {
                     return user;
@@ -81,6 +82,7 @@ namespace Farm2TaskbarNotifier.Tools
             if (farmKey != null)
             {
                 zid = (string)farmKey.GetValue("PID");
+                farmKey.Close();
                 if (zid != null && zid.Length > 0)
                 {
                     return zid;
@@ -105,6 +107,7 @@ namespace Farm2TaskbarNotifier.Tools
             {
                 uid = (string)farmKey.GetValue("UID");
                 zid = (string)farmKey.GetValue("PID");
+                farmKey.Close();
 
                 if (uid != null)
                 {
