@@ -135,7 +135,7 @@ namespace Farm2TaskBarNotifierDomain
 
             JObject responseObj = this.FilterValidNotificationToShow(serverResponse);
 
-            String sERVER_CDN_URL = this.jsonObjExists(serverResponse, "Cdn_url") ? (String)serverResponse["Cdn_url"] : "";
+            String serverCdnUrl = this.jsonObjExists(serverResponse, "Cdn_url") ? (String)serverResponse["Cdn_url"] : "";
 
             if (responseObj != null)
             {
@@ -183,7 +183,7 @@ namespace Farm2TaskBarNotifierDomain
                 // A missing IconOverride or IconURL keeps the default icon.
                 if (responseObj["IconOverride"] != null && (Boolean)responseObj["IconOverride"] && ((String)responseObj["IconURL"] ?? "").Length > 0)
 				{
-					IconName = GetFilename(sERVER_CDN_URL + "/" + (String)responseObj["IconURL"]);
+					IconName = GetFilename(serverCdnUrl + "/" + (String)responseObj["IconURL"]);
                     String elapsedTime = Tools.SecondsSinceEpoch().ToString();
                     // The timestamp is computed and then discarded, so the local file name is
                     // always the bare CDN file name, e.g. "a/b/icon.png" gives
@@ -202,7 +202,7 @@ namespace Farm2TaskBarNotifierDomain
 					{
 						wc.DownloadProgressChanged += wc_DownloadProgressChanged;
 						wc.DownloadFileCompleted += wc_DownloadFileCompleted;
-						wc.DownloadFileAsync (new Uri(sERVER_CDN_URL + "/" + (String)responseObj["IconURL"]), NOTIF_ICON_LOCAL_FULL_PATH);
+						wc.DownloadFileAsync (new Uri(serverCdnUrl + "/" + (String)responseObj["IconURL"]), NOTIF_ICON_LOCAL_FULL_PATH);
 					}
 				}
                 else
