@@ -197,11 +197,11 @@ namespace Farm2TaskBarNotifierDomain
                     }
                     
                     baseString = platformBaseString + Uri.EscapeDataString(notifID.ToString());
-					String ttPlayerReward = trayManagerInstance.getPlayerReward();
+					String playerReward = trayManagerInstance.getPlayerReward();
 					
 					// The reward string is appended with "&", so the tracking prefix is expected
 					// to already contain a query string ending in the id.
-					Process.Start (baseString + getRewardParameters(ttPlayerReward));	
+					Process.Start (baseString + getRewardParameters(playerReward));	
 					this.ForceHidden ();
 				}
 			}
