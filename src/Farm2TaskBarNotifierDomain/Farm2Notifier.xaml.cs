@@ -164,8 +164,6 @@ namespace Farm2TaskBarNotifierDomain
 			{
 				if (trayManagerInstance != null) 
 				{
-                    // The return value is discarded.
-                    trayManagerInstance.GetPersistanceStatus();
                     String notifID = trayManagerInstance.GetLastSeenNotifID();
                     Tools.ThrowStats(StatsConstants.STAT_ACTION_DEFAULT, "notif_click", notifID.ToString());
 					String typeOfPlatformToSend = trayManagerInstance.GetPlayerRedirectPlatform();
@@ -196,7 +194,7 @@ namespace Farm2TaskBarNotifierDomain
                         break;
                     }
                     
-                    baseString = platformBaseString + Uri.EscapeDataString(notifID.ToString());
+                    baseString = platformBaseString + Uri.EscapeDataString(notifID);
 					String playerReward = trayManagerInstance.getPlayerReward();
 					
 					// The reward string is appended with "&", so the tracking prefix is expected

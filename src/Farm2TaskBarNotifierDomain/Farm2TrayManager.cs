@@ -184,12 +184,8 @@ namespace Farm2TaskBarNotifierDomain
                 if (responseObj["IconOverride"] != null && (Boolean)responseObj["IconOverride"] && ((String)responseObj["IconURL"] ?? "").Length > 0)
 				{
 					IconName = GetFilename(serverCdnUrl + "/" + (String)responseObj["IconURL"]);
-                    String elapsedTime = Tools.SecondsSinceEpoch().ToString();
-                    // The timestamp is computed and then discarded, so the local file name is
-                    // always the bare CDN file name, e.g. "a/b/icon.png" gives
+                    // The local file name is the bare CDN file name, e.g. "a/b/icon.png" gives
                     // "%TEMP%\Farm2\icon.png".
-                    elapsedTime = "";
-					IconName = IconName + elapsedTime;
 					NOTIF_ICON_LOCAL_CREATION_DIR = SYSTEM_TEMP_PATH + FARM2_TEMP_DIR; //set
 					NOTIF_ICON_LOCAL_FULL_PATH = NOTIF_ICON_LOCAL_CREATION_DIR + IconName; //set
 					StorageService.CreateDirectory(NOTIF_ICON_LOCAL_CREATION_DIR);
@@ -461,22 +457,21 @@ namespace Farm2TaskBarNotifierDomain
                 if (!notifId.StartsWith("P_"))
                 {
                     // standard type / campaign campaign
-                    NOTIF_STORAGE_OBJ.Data[NotificationData.SEEN_UID][(String)notifId.ToString()] = notifId;
+                    NOTIF_STORAGE_OBJ.Data[NotificationData.SEEN_UID][notifId] = notifId;
                 }
                 else
                 {
                     // platform campaign
-                    long secondsEpoch = (Int32)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
                     // Stored as Int32 seconds; FilterValidNotificationToShow reads it back with
                     // the same cast for the cooldown comparison.
-                    NOTIF_STORAGE_OBJ.Data[NotificationData.LAST_SEEN_AT][(String)notifId.ToString()] = (Int32)secondsEpoch;
+                    NOTIF_STORAGE_OBJ.Data[NotificationData.LAST_SEEN_AT][notifId] = (Int32)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
                 }
 
                 // store the story
                 SaveStorageObject();
 
                 // log when campaigns blink
-                Tools.ThrowStats(StatsConstants.STAT_ACTION_DEFAULT, "campaign_view", (String)notifId.ToString());
+                Tools.ThrowStats(StatsConstants.STAT_ACTION_DEFAULT, "campaign_view", notifId);
             }
         }
 
@@ -503,7 +498,7 @@ namespace Farm2TaskBarNotifierDomain
 
                 Int32 epochStamp = (Int32)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
 
-                foreach (var element in ((JToken)orderedResponseList).Children())
+                foreach (var element in orderedResponseList.Children())
                 {
                     var properties = element.Children<JProperty>();
                     var element_uid = properties.FirstOrDefault(x => x.Name == "Uid").Value;
